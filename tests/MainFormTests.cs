@@ -137,7 +137,7 @@ public class MainFormTests : IDisposable
 
         Click("button_InitFpeOpen");
         WaitForLog("Open device: Unknown error\r\nLoad FPE database");
-        Assert.Empty(Application.OpenForms.OfType<frmlaydulieunhanvien>());
+        Assert.Empty(On(() => Application.OpenForms.OfType<frmlaydulieunhanvien>().ToList()));
 
         On(() => Control<ComboBox>("comboBox_SensorType").Text = "M60-999999");
         Click("button_InitIdiOpen");

@@ -34,6 +34,11 @@ namespace Itworks.Idworks
             lock (devices) { Device device; devices.TryGetValue(handle, out device); return device; }
         }
 
+        internal static IdiResultTypes Check(uint handle)
+        {
+            return Find(handle) == null ? IdiResultTypes.IDI_ERR_INVALID_DEVICE_HANDLE : IdiResultTypes.IDI_OK;
+        }
+
         internal static bool Remove(uint handle)
         {
             lock (devices) return devices.Remove(handle);
@@ -124,12 +129,12 @@ namespace Itworks.Idworks
     {
         public static IdiResultTypes LoadDatabase(uint handle, string sensorId)
         {
-            return Sensor.Find(handle) == null ? IdiResultTypes.IDI_ERR_INVALID_DEVICE_HANDLE : IdiResultTypes.IDI_OK;
+            return Sensor.Check(handle);
         }
 
         public static IdiResultTypes UnloadDatabase(uint handle, string sensorId)
         {
-            return LoadDatabase(handle, sensorId);
+            return Sensor.Check(handle);
         }
     }
 }
@@ -261,7 +266,7 @@ namespace Itworks.Idworks.IdiWrapper
 
         public static IdiResultTypes CancelImageCapture(uint handle)
         {
-            return FpeHelper.LoadDatabase(handle, Sensor.SensorID);
+            return Sensor.Check(handle);
         }
     }
 }
