@@ -58,19 +58,17 @@ public class MainFormTests : IDisposable
 
     static object Sql(string sql, params object[] values)
     {
-        for (int tries = 0; ; tries++)
+        using (SqlConnection conn = new SqlConnection(connectionString))
         {
-            try
+            // The stand-in may still be starting: only opening the connection is tried again.
+            for (int tries = 0; conn.State != System.Data.ConnectionState.Open; tries++)
             {
-                using (SqlConnection conn = new SqlConnection(connectionString))
-                {
-                    conn.Open();
-                    SqlCommand command = new SqlCommand(sql, conn);
-                    for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-                    return command.ExecuteScalar();
-                }
+                try { conn.Open(); }
+                catch (SqlException) when (tries < 50) { Thread.Sleep(200); }
             }
-            catch (SqlException) when (tries < 50) { Thread.Sleep(200); }
+            SqlCommand command = new SqlCommand(sql, conn);
+            for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+            return command.ExecuteScalar();
         }
     }
 

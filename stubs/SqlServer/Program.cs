@@ -64,7 +64,7 @@ namespace SqlServer
                     BinaryWriter w = new BinaryWriter(reply);
                     if (type == 0x12) w.Write(Prelogin);
                     else if (type == 0x10) Login(w);
-                    else if (type == 0x01) Execute(w, db, Encoding.Unicode.GetString(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0)), new Dictionary<string, object>(), false);
+                    else if (type == 0x01) Batch(w, db, message);
                     else if (type == 0x03) Rpc(w, db, message);
                     Send(stream, reply.ToArray());
                 }
@@ -126,6 +126,13 @@ namespace SqlServer
                 t.Write(new byte[] { 0x0F, 0, 7, 0xD0 });
             });
             Done(w, 0xFD, 0, 0, 0);
+        }
+
+        // A SQL batch: ALL_HEADERS, then the text.
+        static void Batch(BinaryWriter w, SqliteConnection db, byte[] m)
+        {
+            int headers = BitConverter.ToInt32(m, 0);
+            Execute(w, db, Encoding.Unicode.GetString(m, headers, m.Length - headers), new Dictionary<string, object>(), false);
         }
 
         // sp_executesql: the SQL, the declarations, then the values bound by name.
