@@ -381,11 +381,13 @@ namespace DLLsSampleCSharp
                         }
                         else if (qualityScore > 0)
                         {
+                            bool chosen = false;
                             try
                             {
                                 frmlaydulieunhanvien frm = new frmlaydulieunhanvien();
                                 frm.GetData = new frmlaydulieunhanvien.GetString(GetMonAn);
                                 DialogResult dlg = frm.ShowDialog();
+                                chosen = dlg == DialogResult.OK;
 
 
                             }
@@ -393,34 +395,37 @@ namespace DLLsSampleCSharp
                             {
                                 DialogResult dlg = MessageBox.Show(ex.Message, "Cập nhật quản trị");
                             }
-                            DataSet ds = new DataSet();
-                            SqlDataAdapter da = new SqlDataAdapter();
-                            SqlCommandBuilder builder = new SqlCommandBuilder(da);
-                            da.SelectCommand = new SqlCommand("Dang_Ky_hinh_anh", sqlcnn);
-                            da.Fill(ds);
-                            DataRow dr = ds.Tables[0].NewRow();
-                            String s = "";
-                            byte[] bytes = new byte[qualityScore];
-                            for (int i = 0; i < qualityScore; i++)
+                            if (chosen)
                             {
-                                bytes[i] = fingerData[i];
-                                s += bytes[i].ToString("X2");
+                                DataSet ds = new DataSet();
+                                SqlDataAdapter da = new SqlDataAdapter();
+                                SqlCommandBuilder builder = new SqlCommandBuilder(da);
+                                da.SelectCommand = new SqlCommand("Dang_Ky_hinh_anh", sqlcnn);
+                                da.Fill(ds);
+                                DataRow dr = ds.Tables[0].NewRow();
+                                String s = "";
+                                byte[] bytes = new byte[qualityScore];
+                                for (int i = 0; i < qualityScore; i++)
+                                {
+                                    bytes[i] = fingerData[i];
+                                    s += bytes[i].ToString("X2");
+                                }
+                                WriteFingerprintRow(input_id, fingerIndex, indexingvalue, bytes, dr);
+                                ds.Tables[0].Rows.Add(dr);
+
+                                int result = da.Update(ds);
+
+                                FingerprintInfo refFinger = new FingerprintInfo();
+                                refFinger.Tag = input_id;
+                                refFinger.FingerIndex = fingerIndex;
+                                refFinger.IndexingValue = indexingvalue;
+                                refFinger.FingerData = bytes;
+                                idiResult = IdentApi.SetRefFingerprint(nSensor, refFinger);
+                                ShowMessage(StringResources.inputID + refFinger.Tag);
+                                ShowMessage(StringResources.indexingvalue + Convert.ToString(refFinger.IndexingValue));
+                                ShowMessage(StringResources.numSizeOfFingerprintData + qualityScore);
+                                ShowMessage(StringResources.bytes + s);
                             }
-                            WriteFingerprintRow(input_id, fingerIndex, indexingvalue, bytes, dr);
-                            ds.Tables[0].Rows.Add(dr);
-
-                            int result = da.Update(ds);
-
-                            FingerprintInfo refFinger = new FingerprintInfo();
-                            refFinger.Tag = input_id;
-                            refFinger.FingerIndex = fingerIndex;
-                            refFinger.IndexingValue = indexingvalue;
-                            refFinger.FingerData = bytes;
-                            idiResult = IdentApi.SetRefFingerprint(nSensor, refFinger);
-                            ShowMessage(StringResources.inputID + refFinger.Tag);
-                            ShowMessage(StringResources.indexingvalue + Convert.ToString(refFinger.IndexingValue));
-                            ShowMessage(StringResources.numSizeOfFingerprintData + qualityScore);
-                            ShowMessage(StringResources.bytes + s);
                         }
                     }
                 }

@@ -55,7 +55,6 @@ namespace CauHinhSerVer_version2
             // 
             // button_OK
             // 
-            this.button_OK.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.button_OK.Location = new System.Drawing.Point(152, 216);
             this.button_OK.Name = "button_OK";
             this.button_OK.Size = new System.Drawing.Size(75, 23);
@@ -104,6 +103,7 @@ namespace CauHinhSerVer_version2
             if (listView_NhanVien.SelectedItems.Count > 0 && GetData != null)
             {
                 GetData(listView_NhanVien.SelectedItems[0].Text);
+                this.DialogResult = System.Windows.Forms.DialogResult.OK;
             }
         }
     }

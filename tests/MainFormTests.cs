@@ -119,6 +119,13 @@ public class MainFormTests : IDisposable
         WaitFor(() => On(() => Control<Button>("button_Databuild").Enabled), () => Log);
     }
 
+    frmlaydulieunhanvien EnrollDialog()
+    {
+        Click("button_InitFpeOpen");
+        return WaitFor(() => On(() => Application.OpenForms.OfType<frmlaydulieunhanvien>().FirstOrDefault(
+            d => d.Visible && ((ListView)d.Controls.Find("listView_NhanVien", true)[0]).Items.Count > 0)), () => Log);
+    }
+
     [Fact]
     public void Start_ListsTheSensorFromTheDeviceSearch()
     {
@@ -177,9 +184,21 @@ public class MainFormTests : IDisposable
         string id = NewEmployee("Le Van C");
         OpenSensor();
         File.WriteAllBytes(finger, fingerBytes);
-        Click("button_InitFpeOpen");
-        frmlaydulieunhanvien dialog = WaitFor(() => On(() => Application.OpenForms.OfType<frmlaydulieunhanvien>().FirstOrDefault(
-            d => ((ListView)d.Controls.Find("listView_NhanVien", true)[0]).Items.Count > 0)), () => Log);
+        object before = Sql("SELECT COUNT(*) FROM hinh_anh");
+
+        // OK with no employee chosen leaves the dialog open; Cancel then stores and registers nothing.
+        frmlaydulieunhanvien dialog = EnrollDialog();
+        On(() =>
+        {
+            ((Button)dialog.Controls.Find("button_OK", true)[0]).PerformClick();
+            ((Button)dialog.Controls.Find("button_Cancel", true)[0]).PerformClick();
+            return 0;
+        });
+        WaitFor(() => Log.Split(new[] { "Load FPE database" }, StringSplitOptions.None).Length == 3, () => Log);
+        Assert.DoesNotContain("Employee id: ", Log);
+        Assert.Equal(before, Sql("SELECT COUNT(*) FROM hinh_anh"));
+
+        dialog = EnrollDialog();
         On(() =>
         {
             ((ListView)dialog.Controls.Find("listView_NhanVien", true)[0]).Items.Cast<ListViewItem>().First(i => i.Text == id).Selected = true;
