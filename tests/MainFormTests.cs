@@ -84,9 +84,9 @@ public class MainFormTests : IDisposable
         return (T)ui.Invoke(action);
     }
 
-    T Control<T>(string name) where T : Control
+    T Control<T>(string name, Form parent = null) where T : Control
     {
-        return (T)form.Controls.Find(name, true)[0];
+        return (T)(parent ?? form).Controls.Find(name, true)[0];
     }
 
     string Log { get { return On(() => Control<TextBox>("logTextBox").Text); } }
@@ -123,7 +123,7 @@ public class MainFormTests : IDisposable
     {
         Click("button_InitFpeOpen");
         return WaitFor(() => On(() => Application.OpenForms.OfType<frmlaydulieunhanvien>().FirstOrDefault(
-            d => d.Visible && ((ListView)d.Controls.Find("listView_NhanVien", true)[0]).Items.Count > 0)), () => Log);
+            d => d.Visible && Control<ListView>("listView_NhanVien", d).Items.Count > 0)), () => Log);
     }
 
     [Fact]
@@ -190,8 +190,8 @@ public class MainFormTests : IDisposable
         frmlaydulieunhanvien dialog = EnrollDialog();
         On(() =>
         {
-            ((Button)dialog.Controls.Find("button_OK", true)[0]).PerformClick();
-            ((Button)dialog.Controls.Find("button_Cancel", true)[0]).PerformClick();
+            Control<Button>("button_OK", dialog).PerformClick();
+            Control<Button>("button_Cancel", dialog).PerformClick();
             return 0;
         });
         WaitFor(() => Log.Split(new[] { "Load FPE database" }, StringSplitOptions.None).Length == 3, () => Log);
@@ -201,8 +201,8 @@ public class MainFormTests : IDisposable
         dialog = EnrollDialog();
         On(() =>
         {
-            ((ListView)dialog.Controls.Find("listView_NhanVien", true)[0]).Items.Cast<ListViewItem>().First(i => i.Text == id).Selected = true;
-            ((Button)dialog.Controls.Find("button_OK", true)[0]).PerformClick();
+            Control<ListView>("listView_NhanVien", dialog).Items.Cast<ListViewItem>().First(i => i.Text == id).Selected = true;
+            Control<Button>("button_OK", dialog).PerformClick();
             return 0;
         });
 
