@@ -473,7 +473,7 @@ namespace DLLsSampleCSharp
         private void IdentReceiveData_EventHandler(IdentEventArgs Evt)
         {
             ShowMessage(StringResources.IdentResult);
-            ShowMessage(StringResources.fSensorID + Evt.IdentMessage.SensorInfo.SensorID);
+            ShowMessage(StringResources.SensorID + Evt.IdentMessage.SensorInfo.SensorID);
             switch (Evt.IdentMessage.MsgID)
             {
                 case 0:
@@ -481,9 +481,9 @@ namespace DLLsSampleCSharp
                     textBox_UserTag.Text = Evt.IdentMessage.Tag;
                     break;
                 case 1:
-                    ShowMessage(StringResources.fBadIdent);
+                    ShowMessage(StringResources.BadIdent);
                     textBox_UserTag.Text = "";
-                    textBox_Status.Text = StringResources.f;
+                    textBox_Status.Text = StringResources.Ok;
                     break;
             }
             ShowMessage(StringResources.IdentResult);
@@ -499,7 +499,7 @@ namespace DLLsSampleCSharp
         {
             dr[StringResources.DP_TAG] = input_id;
             dr[StringResources.FingerIndex] = fingerIndex;
-            dr[StringResources.InedxingValue] = indexingvalue;
+            dr[StringResources.IndexingValue] = indexingvalue;
             dr[StringResources.FingerData] = bytes;
         }
 
@@ -509,7 +509,7 @@ namespace DLLsSampleCSharp
             Object yourImage = (Object)dr[StringResources.FingerData];
             try
             {
-                FpInfo.FingerIndex = Convert.ToInt32(dr[StringResources.FingerIndexKey]);
+                FpInfo.FingerIndex = Convert.ToInt32(dr[StringResources.FingerIndex]);
             }
             catch
             {
@@ -517,7 +517,7 @@ namespace DLLsSampleCSharp
             }
             try
             {
-                FpInfo.IndexingValue = Convert.ToInt32(dr[StringResources.IndexingValueKey]);
+                FpInfo.IndexingValue = Convert.ToInt32(dr[StringResources.IndexingValue]);
             }
             catch
             {
@@ -534,51 +534,51 @@ namespace DLLsSampleCSharp
             switch (n)
             {
                 case IdiResultTypes.IDI_OK:
-                    str = StringResources.f;
+                    str = StringResources.Ok;
                     break;
 
 
                 case IdiResultTypes.IDI_ERR_CAPTURE_CANCELED:
-                    str = StringResources.fteimu;
+                    str = StringResources.CaptureCanceled;
                     break;
 
                 case IdiResultTypes.IDI_ERR_GENERIC:
-                    str = StringResources.f1;
+                    str = StringResources.GenericError;
                     break;
                 case IdiResultTypes.IDI_ERR_INITIALIZED:
-                    str = StringResources.f3;
+                    str = StringResources.InitializationError;
                     break;
 
                 case IdiResultTypes.IDI_ERR_INSUFFICIENT_BUFFER:
-                    str = StringResources.tme;
+                    str = StringResources.InsufficientBuffer;
                     break;
 
                 case IdiResultTypes.IDI_ERR_INVALID_COMPANY_INFO:
-                    str = StringResources.f2;
+                    str = StringResources.InvalidCompanyInfo;
                     break;
 
                 case IdiResultTypes.IDI_ERR_INVALID_DEVICE:
-                    str = StringResources.f5;
+                    str = StringResources.InvalidDevice;
                     break;
 
                 case IdiResultTypes.IDI_ERR_INVALID_DEVICE_HANDLE:
-                    str = StringResources.f4;
+                    str = StringResources.InvalidDeviceHandle;
                     break;
 
                 case IdiResultTypes.IDI_ERR_INVALID_LICENSE:
-                    str = StringResources.f7;
+                    str = StringResources.InvalidLicense;
                     break;
 
                 case IdiResultTypes.IDI_ERR_INVALID_PARAMETER:
-                    str = StringResources.tef;
+                    str = StringResources.InvalidParameter;
                     break;
 
                 case IdiResultTypes.IDI_ERR_PROBLEM_LICENSE_NUMBER:
-                    str = StringResources.f6;
+                    str = StringResources.ProblemLicenseNumber;
                     break;
 
                 default:
-                    str = StringResources.feu;
+                    str = StringResources.UnknownError;
                     break;
             }
             return str;
@@ -589,35 +589,35 @@ namespace DLLsSampleCSharp
             string str = "";
             if (n == FpeResultTypes.FPE_OK)
             {
-                str = StringResources.f;
+                str = StringResources.Ok;
 
             }
             else if (n == FpeResultTypes.FPE_ERR_CAPTURE_CANCELED)
             {
-                str = StringResources.fteimu;
+                str = StringResources.CaptureCanceled;
             }
             else if (n == FpeResultTypes.FPE_ERR_EXTRACT_UNSUCCESSFUL)
             {
-                str = StringResources.f0;
+                str = StringResources.ExtractUnsuccessful;
 
             }
             else if (n == FpeResultTypes.FPE_ERR_GENERIC)
             {
-                str = StringResources.f1;
+                str = StringResources.GenericError;
 
             }
             else if (n == FpeResultTypes.FPE_ERR_INVALID_DEVICE_HANDLE)
             {
-                str = StringResources.f4;
+                str = StringResources.InvalidDeviceHandle;
 
             }
             else if (n == FpeResultTypes.FPE_ERR_INVALID_PARAMETER)
             {
-                str = StringResources.tef;
+                str = StringResources.InvalidParameter;
             }
             else
             {
-                str = StringResources.feu;
+                str = StringResources.UnknownError;
             }
             return str;
         }
@@ -627,18 +627,18 @@ namespace DLLsSampleCSharp
             switch (n)
             {
                 case IslResultTypes.ISL_OK:
-                    str = StringResources.f;
+                    str = StringResources.Ok;
                     break;
                 case IslResultTypes.ISL_ERR_GENERIC:
-                    str = StringResources.f1;
+                    str = StringResources.GenericError;
                     break;
 
                 case IslResultTypes.ISL_ERR_INITIALIZED:
-                    str = StringResources.f3;
+                    str = StringResources.InitializationError;
                     break;
 
                 default:
-                    str = StringResources.feu;
+                    str = StringResources.UnknownError;
                     break;
             }
             return str;

@@ -14,31 +14,29 @@ namespace CSharp
         public const string bytes = "Bytes: ";
 
         public const string IdentResult = "----- Ident result -----";
-        public const string fSensorID = "Sensor id: ";
+        public const string SensorID = "Sensor id: ";
         public const string GoodIdent = "Good ident, tag: ";
         public const string SCORE = ", score: ";
-        public const string fBadIdent = "Bad ident: no matching fingerprint";
+        public const string BadIdent = "Bad ident: no matching fingerprint";
 
-        public const string f = "Ready";
-        public const string fteimu = "Capture canceled";
-        public const string f0 = "Fingerprint extraction unsuccessful";
-        public const string f1 = "Generic error";
-        public const string f2 = "Invalid company info";
-        public const string f3 = "Initialization error";
-        public const string f4 = "Invalid device handle";
-        public const string f5 = "Invalid device";
-        public const string f6 = "Problem with the licence number";
-        public const string f7 = "Invalid licence";
-        public const string tme = "Insufficient buffer";
-        public const string tef = "Invalid parameter";
-        public const string feu = "Unknown error";
+        public const string Ok = "Ready";
+        public const string CaptureCanceled = "Capture canceled";
+        public const string ExtractUnsuccessful = "Fingerprint extraction unsuccessful";
+        public const string GenericError = "Generic error";
+        public const string InvalidCompanyInfo = "Invalid company info";
+        public const string InitializationError = "Initialization error";
+        public const string InvalidDeviceHandle = "Invalid device handle";
+        public const string InvalidDevice = "Invalid device";
+        public const string ProblemLicenseNumber = "Problem with the licence number";
+        public const string InvalidLicense = "Invalid licence";
+        public const string InsufficientBuffer = "Insufficient buffer";
+        public const string InvalidParameter = "Invalid parameter";
+        public const string UnknownError = "Unknown error";
 
         public const string DP_TAG = "MaNhanVien";
         public const string FingerData = "HinhAnh";
         public const string FingerIndex = "FingerIndex";
-        public const string FingerIndexKey = "FingerIndex";
-        public const string InedxingValue = "IndexingValue";
-        public const string IndexingValueKey = "IndexingValue";
+        public const string IndexingValue = "IndexingValue";
 
         public const string selectFilter = "SELECT MaNhanVien, HoTen FROM NhanVien WHERE MaNhanVien = '";
         public const string quote = "'";
