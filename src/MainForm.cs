@@ -385,7 +385,7 @@ namespace DLLsSampleCSharp
                             try
                             {
                                 frmlaydulieunhanvien frm = new frmlaydulieunhanvien();
-                                frm.GetData = new frmlaydulieunhanvien.GetString(GetMonAn);
+                                frm.GetData = new frmlaydulieunhanvien.GetString(GetMaNhanVien);
                                 DialogResult dlg = frm.ShowDialog();
                                 chosen = dlg == DialogResult.OK;
 
@@ -443,9 +443,9 @@ namespace DLLsSampleCSharp
             }
         }
 
-        public void GetMonAn(string mama)
+        public void GetMaNhanVien(string maNhanVien)
         {
-            input_id = int.Parse(mama);
+            input_id = int.Parse(maNhanVien);
         }
 
         // Databuild
