@@ -34,7 +34,7 @@ namespace DLLsSampleCSharp
         private System.Windows.Forms.Label label_SensorType;
         private System.Windows.Forms.Button button_InitFpeOpen;
         private System.Windows.Forms.ComboBox comboBox_SensorType;
-        private System.Windows.Forms.Label textBox_Status;
+        private System.Windows.Forms.Label label_Status;
         private System.Windows.Forms.TextBox textBox_UserTag;
         private System.ComponentModel.Container components = null;
 
@@ -76,7 +76,7 @@ namespace DLLsSampleCSharp
             this.textBox_OemInfo = new System.Windows.Forms.TextBox();
             this.label_OemInfo = new System.Windows.Forms.Label();
             this.button_InitIdiOpen = new System.Windows.Forms.Button();
-            this.textBox_Status = new System.Windows.Forms.Label();
+            this.label_Status = new System.Windows.Forms.Label();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.groupBox_Message.SuspendLayout();
             this.groupBox_Settings.SuspendLayout();
@@ -225,21 +225,21 @@ namespace DLLsSampleCSharp
             this.button_InitIdiOpen.Text = "Open sensor";
             this.button_InitIdiOpen.Click += new System.EventHandler(this.button_InitIdiOpen_Click);
             // 
-            // textBox_Status
+            // label_Status
             // 
-            this.textBox_Status.AutoSize = true;
-            this.textBox_Status.Font = new System.Drawing.Font("Microsoft Sans Serif", 14.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.textBox_Status.ForeColor = System.Drawing.Color.Red;
-            this.textBox_Status.Location = new System.Drawing.Point(16, 168);
-            this.textBox_Status.Name = "textBox_Status";
-            this.textBox_Status.Size = new System.Drawing.Size(0, 24);
-            this.textBox_Status.TabIndex = 6;
+            this.label_Status.AutoSize = true;
+            this.label_Status.Font = new System.Drawing.Font("Microsoft Sans Serif", 14.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.label_Status.ForeColor = System.Drawing.Color.Red;
+            this.label_Status.Location = new System.Drawing.Point(16, 168);
+            this.label_Status.Name = "label_Status";
+            this.label_Status.Size = new System.Drawing.Size(0, 24);
+            this.label_Status.TabIndex = 6;
             // 
             // MainForm
             // 
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.ClientSize = new System.Drawing.Size(632, 460);
-            this.Controls.Add(this.textBox_Status);
+            this.Controls.Add(this.label_Status);
             this.Controls.Add(this.pictureBox1);
             this.Controls.Add(this.groupBox_Message);
             this.Controls.Add(this.button_Databuild);
@@ -483,7 +483,7 @@ namespace DLLsSampleCSharp
                 case 1:
                     ShowMessage(StringResources.BadIdent);
                     textBox_UserTag.Text = "";
-                    textBox_Status.Text = StringResources.Ok;
+                    label_Status.Text = StringResources.Ok;
                     break;
             }
             ShowMessage(StringResources.IdentResult);
@@ -665,7 +665,7 @@ namespace DLLsSampleCSharp
                 DataTable dt = DatabaseHelper.SelectCommand(ketNoi, input);
                 if (dt.Rows.Count > 0)
                 {
-                    textBox_Status.Text = StringResources.DongY + Convert.ToString(dt.Rows[0][1]);
+                    label_Status.Text = StringResources.DongY + Convert.ToString(dt.Rows[0][1]);
                 }
             }
         }

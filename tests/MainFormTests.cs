@@ -91,7 +91,7 @@ public class MainFormTests : IDisposable
 
     string Log { get { return On(() => Control<TextBox>("logTextBox").Text); } }
 
-    string Status { get { return On(() => Control<Label>("textBox_Status").Text); } }
+    string Status { get { return On(() => Control<Label>("label_Status").Text); } }
 
     void Click(string button)
     {
