@@ -279,19 +279,19 @@ namespace DLLsSampleCSharp
             Itworks.Idworks.IslWrapper.DeviceInfo[] deviceInfo = null;
             sqlcnn = ketNoi.GetConn();
 
-            IslResultTypes islResult = Itworks.Idworks.IslWrapper.IslApi.Initialize();
+            Itworks.Idworks.IslWrapper.IslApi.Initialize();
             try
             {
                 if (Itworks.Idworks.IslWrapper.IslApi.SearchDevices() == IslResultTypes.ISL_OK)
                 {
                     int nDevice = 0;
-                    IslResultTypes islResult2 = Itworks.Idworks.IslWrapper.IslApi.GetDeviceCount(ref nDevice);
+                    Itworks.Idworks.IslWrapper.IslApi.GetDeviceCount(ref nDevice);
                     if (nDevice > 0 && Itworks.Idworks.IslWrapper.IslApi.GetDeviceList(ref deviceInfo, nDevice) == IslResultTypes.ISL_OK)
                     {
                         comboBox_SensorType.Items.Clear();
                         for (int i = 0; i < nDevice; i++)
                         {
-                            int itemIndex = comboBox_SensorType.Items.Add(Convert.ToString(deviceInfo[i].SensorID));
+                            comboBox_SensorType.Items.Add(Convert.ToString(deviceInfo[i].SensorID));
                         }
                         comboBox_SensorType.SelectedIndex = 0;
                     }
@@ -299,10 +299,10 @@ namespace DLLsSampleCSharp
             }
             finally
             {
-                IslResultTypes islTerminateResult = Itworks.Idworks.IslWrapper.IslApi.Terminate();
+                Itworks.Idworks.IslWrapper.IslApi.Terminate();
             }
             Itworks.Idworks.IdiWrapper.IdiApi.Terminate();
-            FpeResultTypes fpeTerminateResult = Itworks.Idworks.FpeWrapper.FpeApi.Terminate();
+            Itworks.Idworks.FpeWrapper.FpeApi.Terminate();
         }
 
         private void button_InitIdiOpen_Click(object sender, System.EventArgs e)
@@ -342,8 +342,8 @@ namespace DLLsSampleCSharp
             FpeResultTypes fpeResult;
             if (nSensor != 0)
             {
-                IdiResultTypes unloadResult = FpeHelper.UnloadDatabase(nSensor, comboBox_SensorType.Text);
-                IdiResultTypes closeResult = Itworks.Idworks.IdiWrapper.IdiApi.CloseDevice(nSensor, (SensorTypes.M60), comboBox_SensorType.Text);
+                FpeHelper.UnloadDatabase(nSensor, comboBox_SensorType.Text);
+                Itworks.Idworks.IdiWrapper.IdiApi.CloseDevice(nSensor, (SensorTypes.M60), comboBox_SensorType.Text);
             }
             if (nProcessor == 0)
             {
@@ -393,7 +393,7 @@ namespace DLLsSampleCSharp
                             }
                             catch (Exception ex)
                             {
-                                DialogResult dlg = MessageBox.Show(ex.Message, "Cập nhật quản trị");
+                                MessageBox.Show(ex.Message, "Cập nhật quản trị");
                             }
                             if (chosen)
                             {
@@ -413,7 +413,7 @@ namespace DLLsSampleCSharp
                                 WriteFingerprintRow(input_id, fingerIndex, indexingvalue, bytes, dr);
                                 ds.Tables[0].Rows.Add(dr);
 
-                                int result = da.Update(ds);
+                                da.Update(ds);
 
                                 FingerprintInfo refFinger = new FingerprintInfo();
                                 refFinger.Tag = input_id;
@@ -457,7 +457,7 @@ namespace DLLsSampleCSharp
             DataSet ds = new DataSet();
             SqlDataAdapter da = new SqlDataAdapter("Select MaNhanVien, HinhAnh from hinh_anh", sqlcnn);
             SqlCommandBuilder builder = new SqlCommandBuilder(da);
-            int result = da.Fill(ds);
+            da.Fill(ds);
             for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
             {
                 DataRow dr = ds.Tables[0].Rows[i];
@@ -506,7 +506,6 @@ namespace DLLsSampleCSharp
         private void ReadFingerprintRow(DataRow dr, FingerprintInfo FpInfo)
         {
             FpInfo.Tag = Convert.ToInt32(dr[StringResources.DP_TAG]);
-            Object yourImage = (Object)dr[StringResources.FingerData];
             try
             {
                 FpInfo.FingerIndex = Convert.ToInt32(dr[StringResources.FingerIndex]);
@@ -524,7 +523,7 @@ namespace DLLsSampleCSharp
                 FpInfo.IndexingValue = 0;
             }
 
-            FpInfo.FingerData = yourImage;
+            FpInfo.FingerData = dr[StringResources.FingerData];
         }
 
 
